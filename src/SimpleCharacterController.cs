@@ -43,7 +43,7 @@ public class SimpleCharacterController : NetworkBehaviour
     private Direction currentDirection;
     private Vector2 axisVector = Vector2.zero;
     private Vector2 currentDirectionV2;
-    private Direction previousDirection;
+    private Direction previousDirection = Direction.Down;
     private Vector3 currentVelocity = Vector3.zero;
 
     private float speed = 0;
