@@ -114,6 +114,7 @@ namespace UnityEngine
         public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
+        public override string ToString() => $"({x}, {y})";
     }
 
     public record struct Vector3(float x, float y, float z)
@@ -124,6 +125,7 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
+        public override string ToString() => $"({x}, {y}, {z})";
 
         /// <summary>
         /// Moves current towards target as a critically damped spring that takes about smoothTime to
