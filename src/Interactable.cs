@@ -78,9 +78,7 @@ public class Interactable : NetworkBehaviour {
     
     [ClientRpc]
     private void RpcDrop(Vector2 dropPos, short senderId) {
-        if (senderId != playerControllerId) {
-            SetDrop(dropPos); 
-        }
+        SetDrop(dropPos); 
     }
 
     public void SwitchSide(Direction dir) {

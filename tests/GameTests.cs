@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -15,6 +16,10 @@ public static class Look
     public static Animator Animator(GameObject sprite) => sprite.GetComponent<Animator>();
     public static Health Health(SimpleCharacterController c) => c.GetComponent<Health>();
     public static string Hearts(Health health) => string.Join(" ", health.healthHolder.sprites.Select(s => s.material.name));
+
+    /// <summary>Delivers the server's RPC to a client's copy, which the host-only stand-in never holds apart.</summary>
+    public static void Rpc(object copy, string name, params object[] args) =>
+        copy.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, args);
 }
 
 public class WalkingTests
@@ -258,5 +263,10 @@ public class CarryingTests
         Program.Play(1, KeyCode.E);
         Assert.Null(log.transform.parent);
         Assert.Equal(scene.Player.transform.position + new Vector3(0, -2, 0), log.transform.position);
+        Program.Play(1);
+        Program.Play(1, KeyCode.E);
+        Look.Rpc(log, "RpcDrop", new Vector2(4, 4), log.playerControllerId);
+        Assert.Null(log.transform.parent);
+        Assert.Equal(new Vector3(4, 4, 0), log.transform.position);
     }
 }
