@@ -146,8 +146,9 @@ public class SimpleCharacterController : NetworkBehaviour
     public void RpcSetHurt(NetworkInstanceId netid, short senderId)
     {
         Debug.Log("RpcSetHurt");
-        // The sender already played the hurt locally in Hit, so it skips the replay.
-        if (senderId != playerControllerId)
+        // The sender already played the hurt locally in Hit, so it skips the replay; a bot's hit
+        // comes from the server, so every client copy applies it.
+        if (senderId != playerControllerId || (isBot && !isServer))
         {
             SimpleCharacterController obj = ClientScene.FindLocalObject(netid).GetComponent<SimpleCharacterController>();
             
@@ -170,8 +171,9 @@ public class SimpleCharacterController : NetworkBehaviour
     [ClientRpc]
     private void RpcSwing(short senderId)
     {
-        // Skips the client that started the swing, which already triggered the animation locally.
-        if (senderId != playerControllerId)
+        // Skips the client that started the swing, which already triggered the animation locally;
+        // a bot swings on the server, so every client copy plays it.
+        if (senderId != playerControllerId || (isBot && !isServer))
         {
             currentAnimator.SetTrigger("swing");
         }
@@ -235,7 +237,8 @@ public class SimpleCharacterController : NetworkBehaviour
         if (isDead)
             return;
         
-        if (isBot)
+        // Only the server, which owns the bot, runs its AI; client copies follow its RPCs.
+        if (isBot && hasAuthority)
         {
             FindTargets();
 
@@ -267,6 +270,7 @@ public class SimpleCharacterController : NetworkBehaviour
 
                                 StartCoroutine(HitDelay(hitDelay));
                                 currentAnimator.SetTrigger("swing");
+                                RpcSwing(playerControllerId);
                                 Hit();
                             }
                         }

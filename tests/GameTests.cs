@@ -143,6 +143,22 @@ public class CombatTests
     }
 
     [Fact]
+    public void ABotsCopyOnAClientLeavesItsSwingsAndHitsToTheServer()
+    {
+        var scene = Program.BuildScene();
+        var bot = scene.Bot;
+        bot.isServer = bot.hasAuthority = false;
+        bot.transform.position = new Vector3(1.2f, 0, 0);
+        Program.Play(1);
+        var health = Look.Health(scene.Player);
+        Assert.Equal(5, health.healthCurrent);
+        Look.Rpc(bot, "RpcSwing", bot.playerControllerId);
+        Assert.True(Look.Animator(bot.downObject).values.ContainsKey("swing"));
+        bot.RpcSetHurt(scene.Player.netId, bot.playerControllerId);
+        Assert.Equal(4, health.healthCurrent);
+    }
+
+    [Fact]
     public void TheServerHurtsOnlyATargetInReachOfAClientsHit()
     {
         var scene = Program.BuildScene();
