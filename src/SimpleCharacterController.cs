@@ -534,6 +534,10 @@ public class SimpleCharacterController : NetworkBehaviour
 
         isDead = false;
         currentAnimator.SetBool("death", false);
+        if (isServer)
+            RpcSetDeath(false);
+        else
+            CmdSetDeath(false);
         Health h = gameObject.GetComponent<Health>();
         if (h)
             h.DealDamage(-h.healthMax);
