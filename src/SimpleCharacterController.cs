@@ -506,6 +506,7 @@ public class SimpleCharacterController : NetworkBehaviour
     {
         currentAnimator.SetBool("death", true);
         isDead = true;
+        axisVector = Vector2.zero;
         if (hasAuthority)
         {
             // deathTime is only set on the owner, which is also the only side running the respawn

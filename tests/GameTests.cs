@@ -108,6 +108,12 @@ public class CombatTests
         Assert.Equal(false, animator.values["death"]);
         Assert.Equal(5, health.healthCurrent);
         Assert.Equal("Ok Ok Ok Ok Ok", Look.Hearts(health));
+        Program.Play(5, KeyCode.RightArrow);
+        health.DealDamage(10);
+        Program.Play(50, KeyCode.RightArrow);
+        var stop = scene.Player.transform.position.x;
+        Program.Play(50, KeyCode.RightArrow);
+        Assert.Equal(stop, scene.Player.transform.position.x, 0.01);
 
         var bot = scene.Bot;
         Look.Health(bot).DealDamage(5);
