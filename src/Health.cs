@@ -19,7 +19,7 @@ public class Health : NetworkBehaviour
         if (isServer) {
             ChangeHealth(damage);    
         } else {
-            CmdSetHealthHolder(damage);
+            CmdChangeHealth(damage);
         }
     }
     private void ChangeHealth(int damage) {
@@ -31,13 +31,13 @@ public class Health : NetworkBehaviour
     }
 
     [Command]
-    private void CmdSetHealthHolder(int damage) {
+    private void CmdChangeHealth(int damage) {
         ChangeHealth(damage);
     }
     
     [ClientRpc]
     private void RpcDeath() {
-        Debug.Log($"RpcHealthHolder hasAuth {hasAuthority}");
+        Debug.Log($"RpcDeath hasAuth {hasAuthority}");
         if (hasAuthority) {
             GetComponent<SimpleCharacterController>().SetDeath();
         }
