@@ -56,8 +56,7 @@ public class Interactable : NetworkBehaviour {
     private void CmdPickUp(NetworkInstanceId netid, short senderId) {
         Debug.Log("CmdPickUp");
         var doAction = NetworkServer.FindLocalObject(netid).GetComponent<DoAction>();
-        var itemContainerServer = doAction.itemContainer;
-        SetPickUp(itemContainerServer);
+        SetPickUp(doAction.itemContainer);
         RpcPickUp(netid, senderId);
     }
     
@@ -66,8 +65,7 @@ public class Interactable : NetworkBehaviour {
         Debug.Log("RpcPickUp");
 
         var doAction = ClientScene.FindLocalObject(netid).GetComponent<DoAction>();
-        var itemContainer = doAction.itemContainer;
-        SetPickUp(itemContainer);
+        SetPickUp(doAction.itemContainer);
     }
     
     [Command]

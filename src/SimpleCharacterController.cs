@@ -443,11 +443,9 @@ public class SimpleCharacterController : NetworkBehaviour
 
     private void SetExpression(Expression expressionToSet)
     {
-        int expression = (int)expressionToSet;
-
         if (currentDirection != Direction.Up)
         {
-            currentAnimator.SetInteger("Expression", expression);
+            currentAnimator.SetInteger("Expression", (int)expressionToSet);
         }
 
 
