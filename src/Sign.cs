@@ -36,10 +36,10 @@ public class Sign : MonoBehaviour
 
     public void UpdateValue(ResType resType, int count) {
         switch (resType) {
-            case (ResType.Log):
+            case ResType.Log:
                 Logs.text = count.ToString();
                 break;
-            case (ResType.Stone):
+            case ResType.Stone:
                 Stones.text = count.ToString();
                 break;
         }
